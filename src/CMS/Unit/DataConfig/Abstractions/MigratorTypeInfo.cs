@@ -6,7 +6,6 @@
  * blacklist providers into one. It awaits them one at a time in list order and returns the
  * distinct union of their ids.
  */
-using Ao.Stock;
 using CMS.DataPersistence;
 using CMS.Unit.DataConfig.Models;
 using CMS.Unit.DataConfig.Models.Enums;

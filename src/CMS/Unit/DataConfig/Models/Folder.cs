@@ -1,0 +1,5 @@
+namespace CMS.Unit.DataConfig.Models;
+
+public class Folder
+{
+}
