@@ -1,5 +1,5 @@
 // Stand-in for the DatabaseSchemaReader library, which is not served here: SQLite only, written
-// from the calls of CMS.Unit.DataConfig.Abstractions. Reads a table's columns.
+// from the calls of CMS.Unit.DataConfig.Abstractions. Reads a table's columns and the triggers.
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -22,31 +22,41 @@ namespace DatabaseSchemaReader
         /// </summary>
         public DatabaseTable Table(string name)
         {
+            var table = new DatabaseTable();
+            table.Columns.AddRange(Query("SELECT name, type FROM pragma_table_info(@value)", name)
+                .Select(x => new DatabaseColumn { Name = x[0], DataType = new DataType(x[1]) }));
+            return table.Columns.Count == 0 ? null : table;
+        }
+
+        /// <summary>
+        /// The name and the statement of each trigger in the database.
+        /// </summary>
+        public List<string[]> Triggers()
+        {
+            return Query("SELECT name, sql FROM sqlite_master WHERE type = @value", "trigger");
+        }
+
+        private List<string[]> Query(string sql, string value)
+        {
             if (Connection.State != ConnectionState.Open)
             {
                 Connection.Open();
             }
 
             using var command = Connection.CreateCommand();
-            command.CommandText = "SELECT name, type FROM pragma_table_info(@table)";
+            command.CommandText = sql;
             var parameter = command.CreateParameter();
-            parameter.ParameterName = "@table";
-            parameter.Value = name;
+            parameter.ParameterName = "@value";
+            parameter.Value = value;
             command.Parameters.Add(parameter);
-            var table = new DatabaseTable();
-            using (var reader = command.ExecuteReader())
+            using var reader = command.ExecuteReader();
+            var rows = new List<string[]>();
+            while (reader.Read())
             {
-                while (reader.Read())
-                {
-                    table.Columns.Add(new DatabaseColumn
-                    {
-                        Name = reader.GetString(0),
-                        DataType = new DataType(reader.GetString(1))
-                    });
-                }
+                rows.Add(new[] { reader.GetString(0), reader.GetString(1) });
             }
 
-            return table.Columns.Count == 0 ? null : table;
+            return rows;
         }
     }
 }

@@ -68,10 +68,6 @@ public class SourceTableColumnDefine : TableColumnDefine
 
     public ToRawMethod Method { get; set; }
     public bool IsGroup { get; set; }
-
-    /// <summary>
-    /// Set with the other columns, but a change in it alone does not make a row updated.
-    /// </summary>
     public bool OnlySet { get; set; }
 
     public string SourceType { get; set; }

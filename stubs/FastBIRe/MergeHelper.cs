@@ -57,17 +57,16 @@ public class MergeHelper
     }
 
     /// <summary>
-    /// Sets the values of each destination row whose group has other values in the source now;
-    /// the OnlySet columns are set along but are no reason to update a row.
+    /// Sets the values of each destination row whose group has other values in the source now.
     /// </summary>
     public string CompileUpdate(string destTable, SourceTableDefine table)
     {
         var values = table.Columns.Where(x => !x.IsGroup).ToList();
         var sets = string.Join(", ", values.Select(x => $"{Wrap(x.Field)} = s.{Wrap(x.Field)}"));
-        var changed = string.Join(" OR ", values.Where(x => !x.OnlySet)
-            .Select(x => $"{Wrap(destTable)}.{Wrap(x.Field)} IS NOT s.{Wrap(x.Field)}"));
-        return $"UPDATE {Wrap(destTable)} SET {sets} FROM {Select(table)} AS s WHERE {Match(destTable, table)}" +
-            (changed.Length == 0 ? string.Empty : $" AND ({changed})");
+        var changed = string.Join(" OR ",
+            values.Select(x => $"{Wrap(destTable)}.{Wrap(x.Field)} IS NOT s.{Wrap(x.Field)}"));
+        return $"UPDATE {Wrap(destTable)} SET {sets} FROM {Select(table)} AS s " +
+            $"WHERE {Match(destTable, table)} AND ({changed})";
     }
 
     /// <summary>

@@ -60,10 +60,9 @@ public class TableService
                 await MigrationService.ExecuteNonQueryAsync(new[]
                 {
                     $"ALTER TABLE {name} ADD COLUMN {temp} {need.Type}",
-                    $"UPDATE {name} SET {temp} = {field}",
-                    $"ALTER TABLE {name} DROP COLUMN {field}",
-                    $"ALTER TABLE {name} RENAME COLUMN {temp} TO {field}"
+                    $"UPDATE {name} SET {temp} = {field}"
                 });
+                await DropColumnAsync(name, field, $"ALTER TABLE {name} RENAME COLUMN {temp} TO {field}");
             }
 
             columns[need.Field] = need.Type;
@@ -73,9 +72,21 @@ public class TableService
         {
             if (columns.Remove(old.Field))
             {
-                await MigrationService.ExecuteNonQueryAsync($"ALTER TABLE {name} DROP COLUMN {helper.Wrap(old.Field)}");
+                await DropColumnAsync(name, helper.Wrap(old.Field));
             }
         }
+    }
+
+    /// <summary>
+    /// SQLite refuses to drop a column that a trigger names, so such triggers are set aside and
+    /// made again after the statements in then; with none, the column is gone and so are they.
+    /// </summary>
+    private Task<int> DropColumnAsync(string table, string column, params string[] then)
+    {
+        var triggers = MigrationService.Reader.Triggers().Where(x => x[1].Contains(column)).ToList();
+        return MigrationService.ExecuteNonQueryAsync(triggers.Select(x => $"DROP TRIGGER {helper.Wrap(x[0])}")
+            .Append($"ALTER TABLE {table} DROP COLUMN {column}").Concat(then)
+            .Concat(then.Length == 0 ? Enumerable.Empty<string>() : triggers.Select(x => x[1])));
     }
 
     /// <summary>
