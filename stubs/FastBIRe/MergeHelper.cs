@@ -1,7 +1,6 @@
 // Stand-in for the FastBIRe library, which is not served here: SQLite only, written from the
 // calls of CMS.Unit.DataConfig.Abstractions. The SQL that fills a destination table from the
 // groups of a source table.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -23,21 +22,13 @@ public class MergeHelper
 {
     public MergeHelper(SqlType sqlType)
     {
-        SqlType = sqlType;
         wrapper = GetMethodWrapper(sqlType);
     }
 
     private readonly MethodWrapper wrapper;
 
-    public SqlType SqlType { get; }
-
     public static MethodWrapper GetMethodWrapper(SqlType sqlType)
     {
-        if (sqlType != SqlType.SQLite)
-        {
-            throw new NotSupportedException(sqlType.ToString());
-        }
-
         return new MethodWrapper();
     }
 
@@ -100,7 +91,6 @@ public class ExpressionReplement
 
     public static ExpressionReplement Create(SqlType sqlType)
     {
-        MergeHelper.GetMethodWrapper(sqlType);
         return new ExpressionReplement();
     }
 
