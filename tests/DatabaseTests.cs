@@ -141,7 +141,7 @@ public class DatabaseTests : IDisposable
             product, amount, new MigrateFillingField("f3", "gone", FieldType.String, None, "src")
         };
         await DataMigratorHelper.RunMigratorAsync(project, provider, "src", olds, NoFields, logger);
-        Rows("INSERT INTO src (产品, 数量, gone) VALUES ('a', '12.5', 'x')");
+        Rows("INSERT INTO src (产品, 数量, gone) VALUES ($0, $1, $2)", "a", "12.5", "x");
 
         var needs = new MigrateTableField[]
         {
@@ -208,7 +208,8 @@ public class DatabaseTests : IDisposable
         await DataMigratorHelper.RunMigratorAggerAsync(project, provider, "src", "dst", new[] { datePart, RecordTime() },
             olds, logger, withEffect: false);
 
-        Assert.Equal(new object[] { expected, "DATETIME" }, Rows("SELECT 时, type FROM dst, pragma_table_info('dst') WHERE name = '时'").Single());
+        Assert.Equal(new object[] { expected, "DATETIME" },
+            Rows("SELECT 时, type FROM dst, pragma_table_info($0) WHERE name = $1", "dst", "时").Single());
         Assert.Equal(0, await DataMigratorHelper.RunAggerDataAsync(project, provider, "src", "dst", new[] { datePart }, logger));
     }
 
@@ -264,6 +265,6 @@ public class DatabaseTests : IDisposable
 
         await DataMigratorHelper.RunDropAsync(project, provider, "src");
 
-        Assert.Empty(Rows("SELECT name FROM sqlite_master WHERE name = 'src'"));
+        Assert.Empty(Rows("SELECT name FROM sqlite_master WHERE name = $0", "src"));
     }
 }
