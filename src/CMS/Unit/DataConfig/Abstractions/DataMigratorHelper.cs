@@ -114,7 +114,7 @@ public static class DataMigratorHelper
 
             // Record time is only set and never grouped, and it is forced to not null on both
             // sides.
-            allDefines.Add(builder.DateTime("记录时间", "记录时间", onlySet: true, sourceNullable: true).AllNotNull());
+            allDefines.Add(builder.DateTime(ModelConst.TimeStampName, ModelConst.TimeStampName, onlySet: true, sourceNullable: true).AllNotNull());
 
             var table = new SourceTableDefine(tableName, allDefines);
 
@@ -346,7 +346,7 @@ public static class DataMigratorHelper
 
     public static MigrateFillingField ModelTimeField(IEnumerable<IDataMigrationProvider> providers, string tableId)
     {
-        return new MigrateFillingField("记录时间", "记录时间", FieldType.DateTime, providers, tableId);
+        return new MigrateFillingField(ModelConst.TimeStampName, ModelConst.TimeStampName, FieldType.DateTime, providers, tableId);
     }
 
     public static MigrateFillingField ConvertToMig(FilingTableField field,
@@ -379,8 +379,8 @@ public static class DataMigratorHelper
         {
             HandleType = field.HandleType,
             IsGroup = field.GroupType == GroupType.GroupBy,
-            OnlySet = field.FieldName == "记录时间",
-            SourceNullable = field.FieldName != "记录时间",
+            OnlySet = field.FieldName == ModelConst.TimeStampName,
+            SourceNullable = field.FieldName != ModelConst.TimeStampName,
             Function = field.Formula
         };
     }
