@@ -217,7 +217,7 @@ public static class DataMigratorHelper
 
         // The destination table is first migrated as plain columns, using the old fields as the
         // previous schema.
-        await RunMigratorAsync(projectAccessor, provider, destName, fields.Cast<MigrateTableField>(), olds, logger);
+        await RunMigratorAsync(projectAccessor, provider, destName, fields, olds, logger);
 
         migSer = await GetMigrationServiceAsync(projectAccessor, provider);
         try
