@@ -244,10 +244,10 @@ public class MigrateAggregationField : MigrateTableField
                 IsGroup, OnlySet, FillingField.GetRawType(builder), SourceNullable,
                 FillingField.GetTypeLength(builder));
             s.Id = Id;
-            var boolValue = ExpandDateTime && FieldType == FieldType.DateTime;
+            var expandDateTime = ExpandDateTime && FieldType == FieldType.DateTime;
             // The same flag is passed for both the source and destination sides, so a DateTime
             // group column expands on both sides or on neither.
-            s.SetExpandDateTime(boolValue, boolValue);
+            s.SetExpandDateTime(expandDateTime, expandDateTime);
             foreach (var dm in DataMigrationProviders)
             {
                 dm.Modify(TableId, s);

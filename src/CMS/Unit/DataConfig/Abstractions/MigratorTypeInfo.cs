@@ -151,9 +151,9 @@ namespace CMS.Unit.DataConfig.Abstractions
         {
             var result = new List<string>();
 
-            foreach (var by in this)
+            foreach (var provider in this)
             {
-                result.AddRange(await by.GetBlacklistIdsAsync());
+                result.AddRange(await provider.GetBlacklistIdsAsync());
             }
 
             // An empty list of providers yields an empty array, and ids reported by more than one
