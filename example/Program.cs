@@ -79,7 +79,7 @@ var sums = new[]
 };
 var recordTime = MigrateAggregationField.From(new AggregateTableField
 {
-    Id = "记录时间", FieldName = "记录时间", FieldType = FieldType.DateTime, HandleType = HandleType.Max
+    Id = ModelConst.TimeStampName, FieldName = ModelConst.TimeStampName, FieldType = FieldType.DateTime, HandleType = HandleType.Max
 }, time, providers, "by_month");
 await DataMigratorHelper.RunMigratorAggerAsync(project, provider, "sales", "by_month", sums.Append(recordTime),
     Array.Empty<MigrateFillingField>(), logger, withEffect: false);
